@@ -40,6 +40,7 @@ namespace Quariza.UAMS.DataAccess
 		/// <param name="index"></param>
 		public void Remove(int index)
 		{
+			List.RemoveAt(index);
 		}
 	}
 }
