@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Xml;
 using Quariza.Utils;
 using Xunit;
@@ -44,6 +46,36 @@ namespace Quariza.UAMS.DataAccess.Tests
 		public void OnError(Exception exception)
 		{
 			Errors.Add(exception);
+		}
+	}
+
+	static class TestFiles
+	{
+		/// <summary>
+		/// A path that the build recorded in the test assembly: RepositoryRoot or SqlServerStandIn.
+		/// </summary>
+		public static string Metadata(string key)
+		{
+			return typeof(TestFiles).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(attribute => attribute.Key == key).Value;
+		}
+
+		/// <summary>
+		/// A parameter set as the callers build one, from key and value pairs.
+		/// </summary>
+		public static DataManagerParameters Parameters(params object[] keysAndValues)
+		{
+			DataManagerParameters parameters = new DataManagerParameters();
+			for (int i = 0; i < keysAndValues.Length; i += 2)
+			{
+				object value = keysAndValues[i + 1];
+				DataManagerParameterType type = value is int ? DataManagerParameterType.Integer
+					: value is bool ? DataManagerParameterType.Boolean
+					: value is DateTime ? DataManagerParameterType.Date
+					: value is double ? DataManagerParameterType.Double
+					: DataManagerParameterType.String;
+				parameters.Add((string)keysAndValues[i], new DataManagerParameter(type, value));
+			}
+			return parameters;
 		}
 	}
 }
