@@ -445,7 +445,7 @@ namespace Quariza.UAMS.DataAccess
 					XmlNodeList xnRecipients = xNode.SelectNodes("Recipients/Recipient");					
 					XmlNode xnRecipient = xnRecipients[0];
 					//<Recipient type="To" address="smtpAddr of the logged in user" />
-					xnRecipient.InnerText = parameters["Recipient"].ParameterValue.ToString();
+					((XmlElement)xnRecipient).SetAttribute("address", parameters["Recipient"].ParameterValue.ToString());
 					// Get "Subject" node
 					XmlNode xnSubject = xNode.SelectSingleNode("Subject");
 					xnSubject.InnerText = parameters["Subject"].ParameterValue.ToString();

@@ -137,11 +137,12 @@ namespace Quariza.UAMS.DataAccess
 
                             if(string.Compare(reader.Name,"Requestor", true)==0)
                             {
-                                tempRecord[0] = GetTextValue(reader);
                                 reader.MoveToAttribute("fallback");
                                 // When the fallback attribute is missing the reader does not move,
-                                // and this takes the value of the current node.
+                                // and this takes the empty value of the Requestor element.
                                 tempRecord[13] = reader.Value;
+                                reader.MoveToElement();
+                                tempRecord[0] = GetTextValue(reader);
                             }
                             else if(string.Compare(reader.Name,"AssignedTechnician", true)==0)
                             {
