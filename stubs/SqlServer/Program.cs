@@ -23,6 +23,7 @@ static class Program
 			return 2;
 		}
 		Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+		// Default Timeout is how long a statement waits while another connection holds the database busy.
 		string connectionString = new SqliteConnectionStringBuilder { DataSource = args[1], DefaultTimeout = 30 }.ToString();
 		if (!File.Exists(args[1]))
 		{

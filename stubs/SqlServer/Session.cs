@@ -43,17 +43,24 @@ sealed class Session
 				while (ReadMessage(out type, out message))
 				{
 					TokenWriter response = new TokenWriter();
-					switch (type)
+					try
 					{
-						case 0x12: PreLogin(response); break;
-						case 0x10: Login(response); break;
-						case 0x01: Batch(response, new TdsReader(message)); break;
-						case 0x03: Rpc(response, new TdsReader(message)); break;
-						case 0x0E: TransactionManager(response, new TdsReader(message)); break;
-						default:
-							response.Error(0, "Message type 0x" + type.ToString("X2") + " is not supported.");
-							response.Done(Done, DoneError, 0, 0);
-							break;
+						switch (type)
+						{
+							case 0x12: PreLogin(response); break;
+							case 0x10: Login(response); break;
+							case 0x01: Batch(response, new TdsReader(message)); break;
+							case 0x03: Rpc(response, new TdsReader(message)); break;
+							case 0x0E: TransactionManager(response, new TdsReader(message)); break;
+							default: throw new NotSupportedException("Message type 0x" + type.ToString("X2") + " is not supported.");
+						}
+					}
+					catch (Exception e)
+					{
+						// A failed statement or request becomes an ERROR token, so that SqlClient throws SqlException.
+						response.Reset();
+						response.Error(e is SqliteException sqliteError ? sqliteError.SqliteErrorCode : 0, e.Message);
+						response.Done(type == 0x03 ? DoneProc : Done, DoneError, 0, 0);
 					}
 					Send(response.ToArray());
 				}
@@ -162,36 +169,25 @@ sealed class Session
 	// sp_executesql: the statement, the declarations, then the named parameters.
 	void Rpc(TokenWriter response, TdsReader request)
 	{
-		string statement;
+		request.SkipAllHeaders();
+		int nameLength = request.UShort();
+		string procedure = nameLength == 0xFFFF ? (request.UShort() == 10 ? "sp_executesql" : "") : request.Unicode(nameLength * 2);
+		if (!string.Equals(procedure, "sp_executesql", StringComparison.OrdinalIgnoreCase))
+			throw new NotSupportedException("Only sp_executesql can be called.");
+		request.UShort();
+		List<object> values = new List<object>();
 		List<SqliteParameter> parameters = new List<SqliteParameter>();
-		try
+		while (request.Remaining > 0 && request.Peek() < 0xFE)
 		{
-			request.SkipAllHeaders();
-			int nameLength = request.UShort();
-			string procedure = nameLength == 0xFFFF ? (request.UShort() == 10 ? "sp_executesql" : "") : request.Unicode(nameLength * 2);
-			if (!string.Equals(procedure, "sp_executesql", StringComparison.OrdinalIgnoreCase))
-				throw new NotSupportedException("Only sp_executesql can be called.");
-			request.UShort();
-			List<object> values = new List<object>();
-			while (request.Remaining > 0 && request.Peek() < 0xFE)
-			{
-				string name = request.Unicode(request.Byte() * 2);
-				request.Byte();
-				object value = request.Value();
-				if (values.Count < 2)
-					values.Add(value);
-				else
-					parameters.Add(new SqliteParameter(name, value));
-			}
-			statement = (string)values[0];
+			string name = request.Unicode(request.Byte() * 2);
+			request.Byte();
+			object value = request.Value();
+			if (values.Count < 2)
+				values.Add(value);
+			else
+				parameters.Add(new SqliteParameter(name, value));
 		}
-		catch (Exception e) when (e is NotSupportedException || e is InvalidCastException || e is ArgumentException)
-		{
-			response.Error(0, e.Message);
-			response.Done(DoneProc, DoneError, 0, 0);
-			return;
-		}
-		Execute(response, statement, parameters, true);
+		Execute(response, (string)values[0], parameters, true);
 	}
 
 	// Begin, commit and rollback, each answered with the transaction descriptor it starts or ends.
@@ -200,21 +196,12 @@ sealed class Session
 		request.SkipAllHeaders();
 		int kind = request.UShort();
 		string command = kind == 5 ? "BEGIN IMMEDIATE" : kind == 7 ? "COMMIT" : kind == 8 ? "ROLLBACK" : null;
-		try
+		if (command == null)
+			throw new NotSupportedException("Transaction request " + kind + " is not supported.");
+		using (SqliteCommand sqlite = m_Database.CreateCommand())
 		{
-			if (command == null)
-				throw new NotSupportedException("Transaction request " + kind + " is not supported.");
-			using (SqliteCommand sqlite = m_Database.CreateCommand())
-			{
-				sqlite.CommandText = command;
-				sqlite.ExecuteNonQuery();
-			}
-		}
-		catch (Exception e) when (e is SqliteException || e is NotSupportedException)
-		{
-			response.Error(e is SqliteException sqliteError ? sqliteError.SqliteErrorCode : 0, e.Message);
-			response.Done(Done, DoneError, 0, 0);
-			return;
+			sqlite.CommandText = command;
+			sqlite.ExecuteNonQuery();
 		}
 		byte[] descriptor = BitConverter.GetBytes(kind == 5 ? ++m_TransactionId : m_TransactionId);
 		if (kind == 5)
@@ -224,13 +211,12 @@ sealed class Session
 		response.Done(Done, 0, 0, 0);
 	}
 
-	// Runs the statements and answers their result sets; a SQLite error becomes an ERROR token.
+	// Runs the statements and answers their result sets.
 	void Execute(TokenWriter response, string statement, List<SqliteParameter> parameters, bool rpc)
 	{
 		byte done = rpc ? DoneInProc : Done;
-		try
+		using (SqliteCommand command = m_Database.CreateCommand())
 		{
-			using SqliteCommand command = m_Database.CreateCommand();
 			command.CommandText = statement;
 			command.Parameters.AddRange(parameters);
 			using SqliteDataReader reader = command.ExecuteReader();
@@ -242,13 +228,6 @@ sealed class Session
 			while (reader.NextResult());
 			int affected = reader.RecordsAffected;
 			response.Done(done, affected >= 0 ? DoneCount : (ushort)0, 0, Math.Max(affected, 0));
-		}
-		catch (SqliteException e)
-		{
-			response.Reset();
-			response.Error(e.SqliteErrorCode, e.Message);
-			response.Done(rpc ? DoneProc : Done, DoneError, 0, 0);
-			return;
 		}
 		if (rpc)
 		{
