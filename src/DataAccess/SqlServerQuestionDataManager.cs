@@ -137,9 +137,9 @@ namespace Quariza.UAMS.DataAccess
 
                     DataSet ds = RunQueryCommand(command);
 
-                    // When the table is empty, MAX returns a DBNull, so this cast throws and the
-                    // caller receives an Unexpected error instead of 0.
-                    result = (int)ds.Tables[0].Rows[0][0];
+                    // When the table is empty, MAX returns a DBNull and the result stays 0.
+                    if (ds.Tables[0].Rows[0][0] != DBNull.Value)
+                        result = (int)ds.Tables[0].Rows[0][0];
                 }
                 catch (Exception e)
                 {

@@ -115,11 +115,13 @@ namespace Quariza.UAMS.DataAccess.Tests
 		}
 
 		[Fact]
-		public void QuestionsAreStoredUpdatedAndListedByActivity()
+		public void QuestionsAreStoredUpdatedAndListedByActivityFromAnEmptyTable()
 		{
 			using (DataManagerFactory factory = m_Server.Factory(true))
 			{
 				IQuestionDataManager questions = (IQuestionDataManager)factory.CreateDataManager(DataManagerType.Question);
+				new SqlCommand("DELETE FROM PR_ChallengeQuestion", (SqlConnection)factory.DatabaseConnection).ExecuteNonQuery();
+				Assert.Equal(0, questions.GetLastQuestionIndex());
 				int first = questions.GetNextId();
 				int second = questions.GetNextId();
 
