@@ -128,6 +128,7 @@ namespace Quariza.UAMS.DataAccess
 			{
 				// Local variables
 				int Id = 0;
+				SqlConnection connection = null;
 
 				try
 				{	
@@ -149,7 +150,7 @@ namespace Quariza.UAMS.DataAccess
 						" MaxIdValue AND" + " TableName = @TableName";
 
 					// Grab the connection
-					SqlConnection connection = (SqlConnection)m_ManagerFactory.DatabaseConnection;
+					connection = (SqlConnection)m_ManagerFactory.DatabaseConnection;
 
 					bool exitWithTimeoutError = false;
 					bool loop = true;
@@ -182,9 +183,12 @@ namespace Quariza.UAMS.DataAccess
 							txn.Commit();
 							loop = false;
 						}
-						catch
+						catch (Exception e)
 						{
 							txn.Rollback();
+							// Only a deadlock (error 1205) is tried again; any other error is reported.
+							if (!(e is SqlException) || ((SqlException)e).Number != 1205)
+								throw;
 							if (num_deadlocks > 5)
 							{
 								exitWithTimeoutError = true;
@@ -198,9 +202,6 @@ namespace Quariza.UAMS.DataAccess
 						}
 					}
 
-					if (this.m_ManagerFactory.ReleaseConnection)
-						connection.Close();
-					
 					if (exitWithTimeoutError)
 					{
 						DataAccessLayerException theException = new DataAccessLayerException(DALErrorCode.TooBusy);
@@ -221,6 +222,11 @@ namespace Quariza.UAMS.DataAccess
 						methodTracer.TraceError(theException);
 					}
 					throw theException;
+				}
+				finally
+				{
+					if (connection != null && this.m_ManagerFactory.ReleaseConnection)
+						connection.Close();
 				}
 
 				return Id;
