@@ -46,6 +46,7 @@ namespace Quariza.UAMS.DataAccess
 			using (MethodTracer mt = sm_TraceLevel.TraceError ? new MethodTracer(this.GetType(), new StackFrame()) : null)
 			{
 				DataSet ds = null;
+				XmlTextReader reader = null;
 				try
 				{
 					Type orgStr = Type.GetType("System.String");
@@ -74,7 +75,7 @@ namespace Quariza.UAMS.DataAccess
 					dr[6] = "";		// FromAddress
 					dr[7] = eMailSystemType;	// EMailSystemType
 					dr[8] = false;	// Active
-					XmlTextReader reader = new XmlTextReader(m_ManagerFactory.XMLFileName);
+					reader = new XmlTextReader(m_ManagerFactory.XMLFileName);
 					reader.XmlResolver = null;
 					bool bEMailListener = false;
 					bool bEMailSystemType = false;
@@ -158,7 +159,6 @@ namespace Quariza.UAMS.DataAccess
 							}
 						} // else if end element
 					} // while
-					reader.Close();
 
 					// Add row to data table.
 					dtEMailListenerSettings.Rows.Add(dr);
@@ -171,6 +171,11 @@ namespace Quariza.UAMS.DataAccess
 					DataAccessLayerException exp = new DataAccessLayerException(DALErrorCode.Unexpected, ex);
 					exp.FireOnError();
 					throw exp;
+				}
+				finally
+				{
+					if (reader != null)
+						reader.Close();
 				}
 				return ds;
 			}
@@ -188,6 +193,7 @@ namespace Quariza.UAMS.DataAccess
 			using (MethodTracer mt = sm_TraceLevel.TraceError ? new MethodTracer(this.GetType(), new StackFrame()) : null)
 			{
 				DataSet ds = null;
+				XmlTextReader reader = null;
 				try
 				{
 					Type orgStr = Type.GetType("System.String");
@@ -206,7 +212,7 @@ namespace Quariza.UAMS.DataAccess
 					dr[1] = "";		// Subject
 					dr[2] = "";		// Message
 					dr[3] = true;	// Active
-					XmlTextReader reader = new XmlTextReader(m_ManagerFactory.XMLFileName);
+					reader = new XmlTextReader(m_ManagerFactory.XMLFileName);
 					reader.XmlResolver = null;
 					bool bEMailListener = false;
 					bool bEMailSystemType = false;
@@ -302,7 +308,6 @@ namespace Quariza.UAMS.DataAccess
 							}
 						} // else if end element
 					} // while
-					reader.Close();
 
 					// Add row to data table.
 					dtEMailListenerTemplate.Rows.Add(dr);
@@ -315,6 +320,11 @@ namespace Quariza.UAMS.DataAccess
 					DataAccessLayerException exp = new DataAccessLayerException(DALErrorCode.Unexpected, ex);
 					exp.FireOnError();
 					throw exp;
+				}
+				finally
+				{
+					if (reader != null)
+						reader.Close();
 				}
 				return ds;
 			}
@@ -512,6 +522,10 @@ namespace Quariza.UAMS.DataAccess
 									Reader.MoveToAttribute("address");
 									sResult = Reader.Value;
 								}
+								break;
+							}
+							else if (Reader.NodeType == XmlNodeType.EndElement)
+							{
 								break;
 							}
 						}
