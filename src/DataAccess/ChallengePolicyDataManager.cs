@@ -29,6 +29,7 @@ namespace Quariza.UAMS.DataAccess
             {
                 // Local variables
                 DataSet dataSet = null;
+                XmlTextReader reader = null;
                 try
                 {
                     dataSet = new DataSet();
@@ -47,7 +48,7 @@ namespace Quariza.UAMS.DataAccess
                     Object[] rowArr = new Object[7];
 
                     // Scan for the policy
-                    XmlTextReader reader = new XmlTextReader(m_ManagerFactory.XMLFileName);
+                    reader = new XmlTextReader(m_ManagerFactory.XMLFileName);
                     reader.XmlResolver = null;
 
                     while (reader.Read())
@@ -107,7 +108,6 @@ namespace Quariza.UAMS.DataAccess
                             break;
                         }
                     }
-                    reader.Close();
                     dataTable.Rows.Add(rowArr);
                     dataSet.Tables.Add(dataTable);
                 }
@@ -126,6 +126,11 @@ namespace Quariza.UAMS.DataAccess
                     }
                     theException.FireOnError();
                     throw theException;
+                }
+                finally
+                {
+                    if (reader != null)
+                        reader.Close();
                 }
                 return dataSet;
             }

@@ -49,7 +49,7 @@ namespace Quariza.UAMS.DataAccess
 					int iIndex = 0;
 					for (;iIndex < xnConfigSection.ChildNodes.Count;iIndex++)
 					{
-						if (xnConfigSection.ChildNodes[iIndex].Attributes[0].Value.Equals("UserAccount"))
+						if (xnConfigSection.ChildNodes[iIndex].Attributes != null && xnConfigSection.ChildNodes[iIndex].Attributes[0].Value.Equals("UserAccount"))
 							break;
 					}
 					//Add the new Section element.
@@ -93,41 +93,47 @@ namespace Quariza.UAMS.DataAccess
 				bool bFound = false;
 				//Load the config file.
 				XmlTextReader reader = new XmlTextReader(m_ManagerFactory.XMLFileName);
-				reader.XmlResolver = null;
-				while (reader.Read())
+				try
 				{
-					if (reader.NodeType == XmlNodeType.Element)
+					reader.XmlResolver = null;
+					while (reader.Read())
 					{
-						if (reader.Name == "UsagePolicy" && reader.HasAttributes)
+						if (reader.NodeType == XmlNodeType.Element)
 						{
-							bFound = true;
-							for (int i = 0; i < reader.AttributeCount; i++)
+							if (reader.Name == "UsagePolicy" && reader.HasAttributes)
 							{
-								reader.MoveToAttribute(i);
-								switch (reader.Name)
+								bFound = true;
+								for (int i = 0; i < reader.AttributeCount; i++)
 								{
-									case "maxNumberOfResets":
-										//Check if unlimited.
-										if (strUNILIMETED == reader.Value)
-										{
-											RowValues[0] = 0;
+									reader.MoveToAttribute(i);
+									switch (reader.Name)
+									{
+										case "maxNumberOfResets":
+											//Check if unlimited.
+											if (strUNILIMETED == reader.Value)
+											{
+												RowValues[0] = 0;
+												continue;
+											}
+											RowValues[0] = Int32.Parse(reader.Value);
 											continue;
-										}
-										RowValues[0] = Int32.Parse(reader.Value);
-										continue;
-									case "timeInterval":
-										RowValues[1] = Int32.Parse(reader.Value);
-										continue;
-									case "lockOutPeriod":
-										RowValues[2] = Int32.Parse(reader.Value);
-										continue;
+										case "timeInterval":
+											RowValues[1] = Int32.Parse(reader.Value);
+											continue;
+										case "lockOutPeriod":
+											RowValues[2] = Int32.Parse(reader.Value);
+											continue;
+									}
 								}
+								break;
 							}
-							break;
 						}
 					}
 				}
-				reader.Close();
+				finally
+				{
+					reader.Close();
+				}
 				return bFound;
 			}
 		}

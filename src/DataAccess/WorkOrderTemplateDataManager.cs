@@ -89,124 +89,130 @@ namespace Quariza.UAMS.DataAccess
 
                 XmlTextReader reader;
                 reader=new XmlTextReader( m_ManagerFactory.XMLFileName);
-                // Clearing the resolver stops the reader from fetching external DTDs or entities
-                // referenced by the file.
-                reader.XmlResolver = null;
-
-                bool processWorkOrderTemplate = false;
-                bool foundUserAccountEvent = false;
-                bool foundEventStatus = false;
-
-                while(reader.Read())
+                try
                 {
-                    if(reader.NodeType==XmlNodeType.Element) 
-                    {    
-                        // Element names are compared case-insensitively throughout.
-                        if(string.Compare(reader.Name, "TrackItListener", true)==0)  //found UAMS TrackItListener element
-                        {
-                            processWorkOrderTemplate = true;
-                        }
-                        // The event element is matched by name wherever it appears; it only counts
-                        // when it lies inside TrackItListener because all three flags are checked
-                        // together.
-                        if(string.Compare(reader.Name, userAccountEvent, true)==0)  //found UAMS event element
-                        {
-                            foundUserAccountEvent = true;
-                        }
-                        if(string.Compare(reader.Name,"WorkOrderTemplate", true)==0 && reader.HasAttributes)
-                        {
-                            reader.MoveToAttribute("status");
-                            if(string.Compare(reader.Value, eventStatus, true)==0)//found UAMS event status attribute
-                            {
-                                foundEventStatus = true;
-                                reader.MoveToAttribute("active");
-                                // Active is true only for the value yes in any case; any other
-                                // value, including a missing attribute, sets it to false.
-                                tempRecord[12] = string.Compare(reader.Value,"yes", true) == 0;
-                                // Skips the field checks for the WorkOrderTemplate element itself;
-                                // its child elements are read on later iterations.
-                                continue;
-                            }
-                        }
-                        if(processWorkOrderTemplate && foundUserAccountEvent && foundEventStatus)
-                        {
-                            // A match is recorded on the first element seen inside a matching
-                            // template, so a template with no child elements is reported as not
-                            // found.
-                            found = true;
+                    // Clearing the resolver stops the reader from fetching external DTDs or entities
+                    // referenced by the file.
+                    reader.XmlResolver = null;
 
-                            if(string.Compare(reader.Name,"Requestor", true)==0)
-                            {
-                                reader.MoveToAttribute("fallback");
-                                // When the fallback attribute is missing the reader does not move,
-                                // and this takes the empty value of the Requestor element.
-                                tempRecord[13] = reader.Value;
-                                reader.MoveToElement();
-                                tempRecord[0] = GetTextValue(reader);
-                            }
-                            else if(string.Compare(reader.Name,"AssignedTechnician", true)==0)
-                            {
-                                tempRecord[1] = GetTextValue(reader);
-                            }
-                            else if(string.Compare(reader.Name,"Priority", true)==0)
-                            {
-                                tempRecord[2] = GetTextValue(reader);
-                            }
-                            else if(string.Compare(reader.Name,"Type", true)==0)
-                            {
-                                tempRecord[3] = GetTextValue(reader);
-                            }
-                            else if(string.Compare(reader.Name,"SubType", true)==0)
-                            {
-                                tempRecord[4] = GetTextValue(reader);
-                            }
-                            else if(string.Compare(reader.Name,"Category", true)==0)
-                            {
-                                tempRecord[5] = GetTextValue(reader);
-                            }
-                            else if(string.Compare(reader.Name,"Summary", true)==0)
-                            {
-                                tempRecord[6] = GetTextValue(reader);
-                            }
-                            else if(string.Compare(reader.Name,"Description", true)==0)
-                            {
-                                tempRecord[7] = GetTextValue(reader);
-                            }
-                            else if(string.Compare(reader.Name,"Hours", true)==0)
-                            {
-                                string Hours = GetTextValue(reader);
-                                // An empty Hours element yields zero; non-empty text must parse as
-                                // a double under the current culture or the whole read fails.
-                                if ( Hours.Length > 0 )
-                                    tempRecord[8] = double.Parse(Hours);
-                                else
-                                    tempRecord[8] = 0;
-                            }
-                            else if(string.Compare(reader.Name,"Resolution", true)==0)
-                            {
-                                tempRecord[9] = GetTextValue(reader);
-                            }
-                        }
-                    }
-                    // Closing elements reset the flags so fields of later templates for other
-                    // events or statuses are not collected.
-                    if(reader.NodeType == XmlNodeType.EndElement)
+                    bool processWorkOrderTemplate = false;
+                    bool foundUserAccountEvent = false;
+                    bool foundEventStatus = false;
+
+                    while(reader.Read())
                     {
-                        if(string.Compare(reader.Name,"TrackItListener", true)==0)
-                        {
-                            processWorkOrderTemplate = false;
+                        if(reader.NodeType==XmlNodeType.Element) 
+                        {    
+                            // Element names are compared case-insensitively throughout.
+                            if(string.Compare(reader.Name, "TrackItListener", true)==0)  //found UAMS TrackItListener element
+                            {
+                                processWorkOrderTemplate = true;
+                            }
+                            // The event element is matched by name wherever it appears; it only counts
+                            // when it lies inside TrackItListener because all three flags are checked
+                            // together.
+                            if(string.Compare(reader.Name, userAccountEvent, true)==0)  //found UAMS event element
+                            {
+                                foundUserAccountEvent = true;
+                            }
+                            if(string.Compare(reader.Name,"WorkOrderTemplate", true)==0 && reader.HasAttributes)
+                            {
+                                reader.MoveToAttribute("status");
+                                if(string.Compare(reader.Value, eventStatus, true)==0)//found UAMS event status attribute
+                                {
+                                    foundEventStatus = true;
+                                    reader.MoveToAttribute("active");
+                                    // Active is true only for the value yes in any case; any other
+                                    // value, including a missing attribute, sets it to false.
+                                    tempRecord[12] = string.Compare(reader.Value,"yes", true) == 0;
+                                    // Skips the field checks for the WorkOrderTemplate element itself;
+                                    // its child elements are read on later iterations.
+                                    continue;
+                                }
+                            }
+                            if(processWorkOrderTemplate && foundUserAccountEvent && foundEventStatus)
+                            {
+                                // A match is recorded on the first element seen inside a matching
+                                // template, so a template with no child elements is reported as not
+                                // found.
+                                found = true;
+
+                                if(string.Compare(reader.Name,"Requestor", true)==0)
+                                {
+                                    reader.MoveToAttribute("fallback");
+                                    // When the fallback attribute is missing the reader does not move,
+                                    // and this takes the empty value of the Requestor element.
+                                    tempRecord[13] = reader.Value;
+                                    reader.MoveToElement();
+                                    tempRecord[0] = GetTextValue(reader);
+                                }
+                                else if(string.Compare(reader.Name,"AssignedTechnician", true)==0)
+                                {
+                                    tempRecord[1] = GetTextValue(reader);
+                                }
+                                else if(string.Compare(reader.Name,"Priority", true)==0)
+                                {
+                                    tempRecord[2] = GetTextValue(reader);
+                                }
+                                else if(string.Compare(reader.Name,"Type", true)==0)
+                                {
+                                    tempRecord[3] = GetTextValue(reader);
+                                }
+                                else if(string.Compare(reader.Name,"SubType", true)==0)
+                                {
+                                    tempRecord[4] = GetTextValue(reader);
+                                }
+                                else if(string.Compare(reader.Name,"Category", true)==0)
+                                {
+                                    tempRecord[5] = GetTextValue(reader);
+                                }
+                                else if(string.Compare(reader.Name,"Summary", true)==0)
+                                {
+                                    tempRecord[6] = GetTextValue(reader);
+                                }
+                                else if(string.Compare(reader.Name,"Description", true)==0)
+                                {
+                                    tempRecord[7] = GetTextValue(reader);
+                                }
+                                else if(string.Compare(reader.Name,"Hours", true)==0)
+                                {
+                                    string Hours = GetTextValue(reader);
+                                    // An empty Hours element yields zero; non-empty text must parse as
+                                    // a double under the current culture or the whole read fails.
+                                    if ( Hours.Length > 0 )
+                                        tempRecord[8] = double.Parse(Hours);
+                                    else
+                                        tempRecord[8] = 0;
+                                }
+                                else if(string.Compare(reader.Name,"Resolution", true)==0)
+                                {
+                                    tempRecord[9] = GetTextValue(reader);
+                                }
+                            }
                         }
-                        if(string.Compare(reader.Name,userAccountEvent, true)==0)
+                        // Closing elements reset the flags so fields of later templates for other
+                        // events or statuses are not collected.
+                        if(reader.NodeType == XmlNodeType.EndElement)
                         {
-                            foundUserAccountEvent = false;
-                        }
-                        if(string.Compare(reader.Name,"WorkOrderTemplate", true) == 0)
-                        {
-                            foundEventStatus = false;
+                            if(string.Compare(reader.Name,"TrackItListener", true)==0)
+                            {
+                                processWorkOrderTemplate = false;
+                            }
+                            if(string.Compare(reader.Name,userAccountEvent, true)==0)
+                            {
+                                foundUserAccountEvent = false;
+                            }
+                            if(string.Compare(reader.Name,"WorkOrderTemplate", true) == 0)
+                            {
+                                foundEventStatus = false;
+                            }
                         }
                     }
                 }
-                reader.Close();
+                finally
+                {
+                    reader.Close();
+                }
                 
                 // If several templates match, later values overwrite earlier ones and a single row
                 // is returned.
