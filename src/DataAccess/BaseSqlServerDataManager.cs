@@ -132,21 +132,21 @@ namespace Quariza.UAMS.DataAccess
 
 				try
 				{	
-					string statement;
-					string statement1;
-					string statement2;
+					string rotationStatement;
+					string selectStatement;
+					string incrementStatement;
 					string tableName = m_TableName ?? "";
 
-					// construct the two statements
+					// construct the three statements
 					// Definition of columns in the TI_IdGenerator table:
 					// SeedValue (defines when the ids are rotated)
 					// NextIdValue (the next candidate value for the Id)
 					// MaxIdValue (defines a wrapper from where you can't increment any more)
-					statement = "UPDATE TI_IdGenerator SET NextIdValue = SeedValue WHERE" +
+					rotationStatement = "UPDATE TI_IdGenerator SET NextIdValue = SeedValue WHERE" +
 						" TableName = @TableName AND (NextIdValue > MaxIdValue OR" +
 						" NextIdValue < SeedValue)";
-					statement1 = "SELECT NextIdValue FROM TI_IdGenerator WHERE TableName = @TableName";
-					statement2 = "UPDATE TI_IdGenerator SET NextIdValue = NextIdValue + 1 WHERE NextIdValue <=" +
+					selectStatement = "SELECT NextIdValue FROM TI_IdGenerator WHERE TableName = @TableName";
+					incrementStatement = "UPDATE TI_IdGenerator SET NextIdValue = NextIdValue + 1 WHERE NextIdValue <=" +
 						" MaxIdValue AND" + " TableName = @TableName";
 
 					// Grab the connection
@@ -158,11 +158,10 @@ namespace Quariza.UAMS.DataAccess
 					while(loop)
 					{
 						SqlTransaction txn = connection.BeginTransaction(System.Data.IsolationLevel.Serializable);
-						object objectId = null;
 						try
 						{
 							// Create the first command
-							SqlCommand rotationCommand = new SqlCommand(statement, connection, txn);
+							SqlCommand rotationCommand = new SqlCommand(rotationStatement, connection, txn);
 							rotationCommand.Parameters.AddWithValue("@TableName", tableName);
 							
 							// Run the first command - makes sure we get a valid Id even if
@@ -170,15 +169,14 @@ namespace Quariza.UAMS.DataAccess
 							rotationCommand.ExecuteNonQuery();
 							
 							// Grab the new value
-							SqlCommand sqlCommand = new SqlCommand(statement1, connection, txn);
-							sqlCommand.Parameters.AddWithValue("@TableName", tableName);
-							objectId = sqlCommand.ExecuteScalar();
-							Id = (int) objectId;
+							SqlCommand selectCommand = new SqlCommand(selectStatement, connection, txn);
+							selectCommand.Parameters.AddWithValue("@TableName", tableName);
+							Id = (int) selectCommand.ExecuteScalar();
 							
 							// Increment the Id for next time
-							SqlCommand sqlCommand2 = new SqlCommand(statement2, connection, txn);
-							sqlCommand2.Parameters.AddWithValue("@TableName", tableName);
-							sqlCommand2.ExecuteNonQuery();
+							SqlCommand incrementCommand = new SqlCommand(incrementStatement, connection, txn);
+							incrementCommand.Parameters.AddWithValue("@TableName", tableName);
+							incrementCommand.ExecuteNonQuery();
 
 							txn.Commit();
 							loop = false;
