@@ -55,7 +55,6 @@ namespace Quariza.UAMS.DataAccess
 
                 bool found = false;
 				
-                Type intType =  Type.GetType("System.Int32");
                 Type boolType = Type.GetType("System.Boolean");
                 Type stringType = Type.GetType("System.String");
                 Type doubleType = Type.GetType("System.Double");
@@ -176,11 +175,11 @@ namespace Quariza.UAMS.DataAccess
                                 }
                                 else if(string.Compare(reader.Name,"Hours", true)==0)
                                 {
-                                    string Hours = GetTextValue(reader);
+                                    string hours = GetTextValue(reader);
                                     // An empty Hours element yields zero; non-empty text must parse as
                                     // a double under the current culture or the whole read fails.
-                                    if ( Hours.Length > 0 )
-                                        tempRecord[8] = double.Parse(Hours);
+                                    if ( hours.Length > 0 )
+                                        tempRecord[8] = double.Parse(hours);
                                     else
                                         tempRecord[8] = 0;
                                 }
@@ -247,14 +246,14 @@ namespace Quariza.UAMS.DataAccess
                     doc.Load(m_ManagerFactory.XMLFileName);
 
                     XmlElement workOrderTemplate = doc.CreateElement("WorkOrderTemplate");
-                    XmlAttribute attr = doc.CreateAttribute("status"); attr.Value = "misuse";
-                    XmlAttribute attr1 = doc.CreateAttribute("active"); attr1.Value = "yes";
-                    workOrderTemplate.Attributes.Append(attr);
-                    workOrderTemplate.Attributes.Append(attr1);
+                    XmlAttribute status = doc.CreateAttribute("status"); status.Value = "misuse";
+                    XmlAttribute active = doc.CreateAttribute("active"); active.Value = "yes";
+                    workOrderTemplate.Attributes.Append(status);
+                    workOrderTemplate.Attributes.Append(active);
 
                     XmlElement requestor = doc.CreateElement("Requestor"); requestor.InnerText = "%UserName%";
-                    XmlAttribute attr2 = doc.CreateAttribute("fallback"); attr2.Value = "PasswordReset";
-                    requestor.Attributes.Append(attr2);
+                    XmlAttribute fallback = doc.CreateAttribute("fallback"); fallback.Value = "PasswordReset";
+                    requestor.Attributes.Append(fallback);
                     XmlElement assignedTechnician = doc.CreateElement("AssignedTechnician");
                     XmlElement priority = doc.CreateElement("Priority");
                     XmlElement type = doc.CreateElement("Type");
@@ -356,11 +355,10 @@ namespace Quariza.UAMS.DataAccess
                     XmlElement xEl = (XmlElement)doc.SelectSingleNode(xpath);
                     // Active must be supplied as a boolean; it is stored as yes or no, the form
                     // the reader expects.
-                    xEl.SetAttribute("active", ((bool) parameters["Active"].ParameterValue) == true ? "yes" : "no");
+                    xEl.SetAttribute("active", (bool) parameters["Active"].ParameterValue ? "yes" : "no");
 
                     XmlNode requestor=xEl.SelectSingleNode("Requestor");
                     requestor.InnerText = parameters["Requestor"].ParameterValue.ToString();
-                    XmlElement el=(XmlElement)requestor;
 
                     XmlNode assignedTechnician=xEl.SelectSingleNode("AssignedTechnician");
                     assignedTechnician.InnerText = parameters["AssignedTechnician"].ParameterValue.ToString();
