@@ -49,19 +49,19 @@ namespace Quariza.UAMS.DataAccess
 				XmlTextReader reader = null;
 				try
 				{
-					Type orgStr = Type.GetType("System.String");
+					Type stringType = Type.GetType("System.String");
 					Type boolType = Type.GetType("System.Boolean");
 					// Construct DataSet.
 					ds = new DataSet();
 					DataTable dtEMailListenerSettings = new DataTable();
-					dtEMailListenerSettings.Columns.Add("Server", orgStr);
-					dtEMailListenerSettings.Columns.Add("ServerUserName", orgStr);
-					dtEMailListenerSettings.Columns.Add("ServerUserPassword", orgStr);
-					dtEMailListenerSettings.Columns.Add("Mailbox", orgStr);
-					dtEMailListenerSettings.Columns.Add("Password", orgStr);
-					dtEMailListenerSettings.Columns.Add("FromName", orgStr);
-					dtEMailListenerSettings.Columns.Add("FromAddress", orgStr);
-					dtEMailListenerSettings.Columns.Add("EMailSystemType", orgStr);
+					dtEMailListenerSettings.Columns.Add("Server", stringType);
+					dtEMailListenerSettings.Columns.Add("ServerUserName", stringType);
+					dtEMailListenerSettings.Columns.Add("ServerUserPassword", stringType);
+					dtEMailListenerSettings.Columns.Add("Mailbox", stringType);
+					dtEMailListenerSettings.Columns.Add("Password", stringType);
+					dtEMailListenerSettings.Columns.Add("FromName", stringType);
+					dtEMailListenerSettings.Columns.Add("FromAddress", stringType);
+					dtEMailListenerSettings.Columns.Add("EMailSystemType", stringType);
 					dtEMailListenerSettings.Columns.Add("Active", boolType);			
 					// Define array to contain the row value
 					// Initialize all elements to its default values.
@@ -98,7 +98,7 @@ namespace Quariza.UAMS.DataAccess
 								if (reader.HasAttributes)
 								{
 									reader.MoveToAttribute("active");
-									dr[8] = (string.Compare(reader.Value, "yes", true) == 0)?true:false;
+									dr[8] = string.Compare(reader.Value, "yes", true) == 0;
 								}
 							}
 							else if (bEMailListener)
@@ -196,14 +196,14 @@ namespace Quariza.UAMS.DataAccess
 				XmlTextReader reader = null;
 				try
 				{
-					Type orgStr = Type.GetType("System.String");
+					Type stringType = Type.GetType("System.String");
 					Type boolType = Type.GetType("System.Boolean");
 					// Construct DataSet.
 					ds = new DataSet();
 					DataTable dtEMailListenerTemplate = new DataTable();
-					dtEMailListenerTemplate.Columns.Add("Recipient", orgStr);
-					dtEMailListenerTemplate.Columns.Add("Subject", orgStr);
-					dtEMailListenerTemplate.Columns.Add("Message", orgStr);
+					dtEMailListenerTemplate.Columns.Add("Recipient", stringType);
+					dtEMailListenerTemplate.Columns.Add("Subject", stringType);
+					dtEMailListenerTemplate.Columns.Add("Message", stringType);
 					dtEMailListenerTemplate.Columns.Add("Active", boolType);			
 					// Define array to contain the row value
 					// Initialize all elements to its default values.
@@ -253,7 +253,7 @@ namespace Quariza.UAMS.DataAccess
 												bTemplateFound = true;
 												bTemplateRead  = true;
 												reader.MoveToAttribute("active");
-												dr[3] = (string.Compare(reader.Value, "yes", true) == 0)?true:false;
+												dr[3] = string.Compare(reader.Value, "yes", true) == 0;
 												continue;
 											}
 										}
