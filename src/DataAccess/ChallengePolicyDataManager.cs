@@ -147,35 +147,35 @@ namespace Quariza.UAMS.DataAccess
             XmlDocument document = new XmlDocument();
             document.XmlResolver = null;
             document.Load(m_ManagerFactory.XMLFileName);
-            XmlElement usechallengeElement = (XmlElement)document.SelectSingleNode("*/UserAccount/ChallengePolicy");
+            XmlElement challengePolicyElement = (XmlElement)document.SelectSingleNode("*/UserAccount/ChallengePolicy");
 
             string userChoosesQuestions = "no";
             if ((bool)parameters["UserChoosesQuestions"].ParameterValue)
             {
                 userChoosesQuestions = "yes";
             }
-            usechallengeElement.SetAttribute("userChoosesQuestions", userChoosesQuestions);
+            challengePolicyElement.SetAttribute("userChoosesQuestions", userChoosesQuestions);
 
-            usechallengeElement.SetAttribute("numberOfQuestions", parameters["NumberOfQuestions"].ParameterValue.ToString());
+            challengePolicyElement.SetAttribute("numberOfQuestions", parameters["NumberOfQuestions"].ParameterValue.ToString());
 
             string limitNumberOfChallenges = "no";
             if ((bool)parameters["LimitNumberOfChallenges"].ParameterValue)
             {
                 limitNumberOfChallenges = "yes";
             }
-            usechallengeElement.SetAttribute("limitNumberOfChallenges", limitNumberOfChallenges);
+            challengePolicyElement.SetAttribute("limitNumberOfChallenges", limitNumberOfChallenges);
 
-            usechallengeElement.SetAttribute("maxNumberOfChallenges", parameters["MaxNumberOfChallenges"].ParameterValue.ToString());
+            challengePolicyElement.SetAttribute("maxNumberOfChallenges", parameters["MaxNumberOfChallenges"].ParameterValue.ToString());
 
-            usechallengeElement.SetAttribute("timeInterval", parameters["TimeInterval"].ParameterValue.ToString());
+            challengePolicyElement.SetAttribute("timeInterval", parameters["TimeInterval"].ParameterValue.ToString());
 
-            usechallengeElement.SetAttribute("lockOutPeriod", parameters["LockOutPeriod"].ParameterValue.ToString());
+            challengePolicyElement.SetAttribute("lockOutPeriod", parameters["LockOutPeriod"].ParameterValue.ToString());
 
             if ((bool)parameters["QuestionOptionsUpdated"].ParameterValue)
             {
                 DateTime lastDate = (DateTime)parameters["QuestionOptionsLastUpdateDate"].ParameterValue;
                 IFormatProvider culture = new System.Globalization.CultureInfo("en-US", false);
-                usechallengeElement.SetAttribute("lastQuestionOptionsUpdateDate", lastDate.ToUniversalTime().ToString(culture));
+                challengePolicyElement.SetAttribute("lastQuestionOptionsUpdateDate", lastDate.ToUniversalTime().ToString(culture));
             }
 
             // commit changes
