@@ -15,11 +15,11 @@ namespace Quariza.UAMS.DataAccess
 		public AnswerSecurity()
 		{
 			m_Cryptor = new InfoCryptor();
-			m_Cryptor.OnKeyGen += new InfoCryptor.KeyGenDelegate(Handler);
+			m_Cryptor.OnKeyGen += new InfoCryptor.KeyGenDelegate(KeyGenHandler);
 		}
 
 		// For now - a very simple KeyGen handler
-		public string Handler(int seed)
+		public string KeyGenHandler(int seed)
 		{
 			return "YOUR_ANSWER_ENCRYPTION_KEY";
 		}

@@ -29,15 +29,15 @@ namespace Quariza.UAMS.DataAccess
 	
 			encryptedArr = System.Convert.FromBase64String(encryptedBase64Value);
 
-			CryptoStream StreamReader;
+			CryptoStream CryptoWriter;
 			System.IO.MemoryStream MemoryBuffer = new System.IO.MemoryStream(encryptedBase64Value.Length);
-			StreamReader = new CryptoStream(MemoryBuffer,cryptoProvider.CreateDecryptor(),CryptoStreamMode.Write);
-			StreamReader.Write(encryptedArr, 0, encryptedArr.Length);
-			StreamReader.FlushFinalBlock();
+			CryptoWriter = new CryptoStream(MemoryBuffer,cryptoProvider.CreateDecryptor(),CryptoStreamMode.Write);
+			CryptoWriter.Write(encryptedArr, 0, encryptedArr.Length);
+			CryptoWriter.FlushFinalBlock();
 			resultArr = new Byte[(int)MemoryBuffer.Length]; 
             MemoryBuffer.Position = 0;
 			MemoryBuffer.Read(resultArr, 0, (int)MemoryBuffer.Length); 
-			StreamReader.Close();
+			CryptoWriter.Close();
 
 			result = System.Text.Encoding.UTF8.GetString(resultArr);
 			return result;
@@ -49,7 +49,7 @@ namespace Quariza.UAMS.DataAccess
 			if (OnKeyGen != null) Key = OnKeyGen(1);
 			else return "";
 			string result;
-			byte[] encryptedArr, resultArr;
+			byte[] dataArr, resultArr;
 
 			TripleDES cryptoProvider = TripleDES.Create();
 			cryptoProvider.IV = new byte[8];
@@ -57,16 +57,16 @@ namespace Quariza.UAMS.DataAccess
 			PasswordDeriveBytes Gen = new PasswordDeriveBytes(Key, new byte[0]);
 			cryptoProvider.Key = Gen.CryptDeriveKey("RC2", "MD5", 128, new byte[8]);
 	
-			CryptoStream StreamReader;
+			CryptoStream CryptoWriter;
 			System.IO.MemoryStream MemoryBuffer = new System.IO.MemoryStream(data.Length*2);
-			StreamReader = new CryptoStream(MemoryBuffer,cryptoProvider.CreateEncryptor(),CryptoStreamMode.Write);
-			encryptedArr = System.Text.Encoding.UTF8.GetBytes(data);
-			StreamReader.Write(encryptedArr, 0, encryptedArr.Length);
-			StreamReader.FlushFinalBlock();
+			CryptoWriter = new CryptoStream(MemoryBuffer,cryptoProvider.CreateEncryptor(),CryptoStreamMode.Write);
+			dataArr = System.Text.Encoding.UTF8.GetBytes(data);
+			CryptoWriter.Write(dataArr, 0, dataArr.Length);
+			CryptoWriter.FlushFinalBlock();
 			resultArr = new Byte[(int)MemoryBuffer.Length]; 
             MemoryBuffer.Position = 0;
 			MemoryBuffer.Read(resultArr, 0, (int)MemoryBuffer.Length); 
-			StreamReader.Close();
+			CryptoWriter.Close();
 
 			result = System.Convert.ToBase64String(resultArr);
 			return result;
