@@ -95,9 +95,8 @@ namespace Quariza.UAMS.DataAccess
 		// Fire the exception
 		public void FireOnError()
 		{	
-			foreach (Object listener in sm_Listeners)
+			foreach (IExceptionSubscriber subscriber in sm_Listeners)
 			{
-				IExceptionSubscriber subscriber = (IExceptionSubscriber)listener;
 				subscriber.OnError(this);
 			}
 		}
