@@ -70,7 +70,7 @@ namespace Quariza.UAMS
         /// <summary>
         /// Adds a parameter set and returns its position in the collection.
         /// </summary>
-        int Add(IDataManagerParameters questions);
+        int Add(IDataManagerParameters parameters);
         void Remove(int index);
         #endregion
     }

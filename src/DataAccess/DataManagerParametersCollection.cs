@@ -29,9 +29,9 @@ namespace Quariza.UAMS.DataAccess
 		/// <summary>
 		/// Adds a parameter set to the collection and returns its index
 		/// </summary>
-		public int Add(IDataManagerParameters questions)  
+		public int Add(IDataManagerParameters parameters)  
 		{
-			return List.Add(questions);
+			return List.Add(parameters);
 		}
 
 		/// <summary>
