@@ -26,7 +26,7 @@ namespace Quariza.UAMS.DataAccess
 		private const string strACTIVE					= "active";
 
 		//System.Diagnostics tag.
-		private const string strMETHORTRACERLEVELPATH				= "*/system.diagnostics/switches/add[@name = \"MethodTraceLevel\"]";
+		private const string strMETHODTRACERLEVELPATH				= "*/system.diagnostics/switches/add[@name = \"MethodTraceLevel\"]";
 		private const string strACCOUNTMANAGEMENTLEVELPATH			= "*/system.diagnostics/switches/add[@name = \"AccountManagement\"]";
 		private const string strACCOUNTMANAGEMENTSERVICELEVELPATH	= "*/system.diagnostics/switches/add[@name = \"AccountManagementService\"]";
 		private const string strLOGACTIVEPATH						= "*/Diagnostics/TracingDestinations/Destination[@type = \"LogFile\"]";
@@ -53,7 +53,7 @@ namespace Quariza.UAMS.DataAccess
 				xmlDoc.Load(m_ManagerFactory.ServiceXMLFileName);
 
 				//Get MethodTraceLevel
-				XmlElement xNode = (XmlElement)xmlDoc.SelectSingleNode(strMETHORTRACERLEVELPATH);
+				XmlElement xNode = (XmlElement)xmlDoc.SelectSingleNode(strMETHODTRACERLEVELPATH);
 				if (xNode != null)
 				{
 					string strLevel = xNode.GetAttribute(strVALUE);
@@ -128,7 +128,7 @@ namespace Quariza.UAMS.DataAccess
 		/// <summary>
 		/// Creates a new logging options within xml file if none existed.
 		/// </summary>
-		private void AddLogginPolicy()
+		private void AddLoggingPolicy()
 		{
 			using (MethodTracer mt = sm_TraceLevel.TraceError ? new MethodTracer(this.GetType(), new StackFrame()) : null)
 			{
@@ -147,7 +147,7 @@ namespace Quariza.UAMS.DataAccess
 				xeAdd.Attributes.Append(xaValue);
 
 				//This node should never be null, but we will add it anyway.
-				XmlElement xNode = (XmlElement)xmlDoc.SelectSingleNode(strMETHORTRACERLEVELPATH);
+				XmlElement xNode = (XmlElement)xmlDoc.SelectSingleNode(strMETHODTRACERLEVELPATH);
 				if (xNode == null)
 				{
 					if(mt != null)
@@ -228,7 +228,7 @@ namespace Quariza.UAMS.DataAccess
 					//Load logging policy, if none found, create one.
 					if(!ReadLoggingPolicy(ref dr))
 					{
-						AddLogginPolicy();
+						AddLoggingPolicy();
 						ReadLoggingPolicy(ref dr);
 					}
 
@@ -262,7 +262,7 @@ namespace Quariza.UAMS.DataAccess
 			xmlDoc.Load(m_ManagerFactory.ServiceXMLFileName);
 
 			//Set Method Trace Level
-			XmlElement xNode = (XmlElement)xmlDoc.SelectSingleNode(strMETHORTRACERLEVELPATH);
+			XmlElement xNode = (XmlElement)xmlDoc.SelectSingleNode(strMETHODTRACERLEVELPATH);
 			xNode.SetAttribute(strVALUE,parameters[strMETHODTRACERLEVEL].ParameterValue.ToString());
 
 			//Set Account Management Tracing Level

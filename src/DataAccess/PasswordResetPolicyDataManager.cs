@@ -12,7 +12,7 @@ namespace Quariza.UAMS.DataAccess
 	/// </summary>
 	public class PasswordResetPolicyDataManager : BasePolicyDataManager
 	{
-		private const string strUNILIMETED	= "Unlimited";		//RESX not required.
+		private const string strUNLIMITED	= "Unlimited";		//RESX not required.
 
 		public PasswordResetPolicyDataManager(IDataManagerFactory managerFactory) : base(managerFactory)
 		{
@@ -61,7 +61,7 @@ namespace Quariza.UAMS.DataAccess
 						//Create the UsagePolicy element.
 						XmlElement xeUP = xmlDoc.CreateElement("UsagePolicy");
 						XmlAttribute xaMax = xmlDoc.CreateAttribute("maxNumberOfResets");
-						xaMax.Value = strUNILIMETED;
+						xaMax.Value = strUNLIMITED;
 						XmlAttribute xaInterval = xmlDoc.CreateAttribute("timeInterval");
 						xaInterval.Value = "24";
 						XmlAttribute xaLockOut = xmlDoc.CreateAttribute("lockOutPeriod");
@@ -110,7 +110,7 @@ namespace Quariza.UAMS.DataAccess
 									{
 										case "maxNumberOfResets":
 											//Check if unlimited.
-											if (strUNILIMETED == reader.Value)
+											if (strUNLIMITED == reader.Value)
 											{
 												RowValues[0] = 0;
 												continue;
@@ -206,7 +206,7 @@ namespace Quariza.UAMS.DataAccess
 			//Set attributes
 			XmlElement xNode = (XmlElement)xmlDoc.SelectSingleNode("*/UserAccount/UsagePolicy");
 			if ("0" == parameters["MaxNumberOfResets"].ParameterValue.ToString())
-				xNode.SetAttribute("maxNumberOfResets", strUNILIMETED);
+				xNode.SetAttribute("maxNumberOfResets", strUNLIMITED);
 			else
 				xNode.SetAttribute("maxNumberOfResets", parameters["MaxNumberOfResets"].ParameterValue.ToString());
 			xNode.SetAttribute("timeInterval", parameters["TimeInterval"].ParameterValue.ToString());
