@@ -19,13 +19,13 @@ namespace Quariza.UAMS.DataAccess
 	/// 
 	///	<configuration>
 	///		<configSections>
-	///			<section name="Data"
-	///				type="Quariza.UAMS.DataConfigHandler, DataAccessLayer" />
-	///			
+	///			<sectionGroup name="Data">
+	///				<section name="GeneralSettings" type="Quariza.UAMS.DataAccess.DataConfigHandler, DataAccessLayer" />
+	///			</sectionGroup>
 	///			</configSections>
 	///
 	///		<Data>
-	///			<GeneralSettings databaseType="SqlServer" connectionString="Data Source=dbserver.example;Database=UAMS1;User ID=dbuser;Password=YOUR_PASSWORD" />
+	///			<GeneralSettings source="External" shareConnection="no" databaseType="SqlServer" connectionString="Data Source=dbserver.example;Database=UAMS1;User ID=dbuser;Password=YOUR_PASSWORD" />
 	///		</Data>
 	///		
 	///		</configuration>

@@ -23,7 +23,7 @@ namespace Quariza.UAMS.DataAccess
 																						"Data Access Layer");
 
 		/// <summary>
-		/// Construction - DatabaseFactory
+		/// Construction - DataManagerFactory
 		/// </summary>
 		public DataManagerFactory(IConfiguration configuration)
 		{
